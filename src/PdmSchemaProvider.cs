@@ -649,11 +649,11 @@ namespace SchemaExplorer
 				return DbType.Decimal;
 			case "PLS_INTEGER":
 				return DbType.Decimal;
-			case "Collection":
+			case "COLLECTION":
 				return DbType.String;
 			case "UROWID":
 				return DbType.String;
-			case "XMLType":
+			case "XMLTYPE":
 				return DbType.String;
 		}
 		// Any type name not listed above is reported as Object.
