@@ -86,8 +86,10 @@ namespace PdmSchemaProvider.Tests
 		public void ReadsExtendedPropertiesOfDatabaseTableAndColumn()
 		{
 			var properties = provider.GetExtendedProperties(ConnectionString, database);
-			var members = (Dictionary<string, string>)Value(properties, "EnumMembers");
-			Assert.Equal("1=Active\n2=Closed", Assert.Single(members, entry => true).Value);
+			// Only the extended object of stereotype Enum is listed, its two-line value whole.
+			var member = Assert.Single((Dictionary<string, string>)Value(properties, "EnumMembers"));
+			Assert.Equal("CUSTOMER_STATUS", member.Key);
+			Assert.Equal("1=Active\n2=Closed", member.Value);
 			Assert.Equal("Customer status", ((Dictionary<string, string>)Value(properties, "EnumDescriptions"))["CUSTOMER_STATUS"]);
 
 			var customer = Table("CUSTOMER");
