@@ -81,15 +81,18 @@ namespace SchemaExplorer
 
 		public bool ShowEditor(string currentConnectionString)
 		{
-			ConnectionStringEditor editor = new ConnectionStringEditor();
-			editor.textBox1.Text = GetPdmFileName(currentConnectionString);
-
-			if ((editor.ShowDialog()) == DialogResult.OK)
+			// A dialog shown modally is not disposed on close, so the using frees it.
+			using (ConnectionStringEditor editor = new ConnectionStringEditor())
 			{
-                // The "pdmfilename=" prefix matches what GetPdmFileName strips off, so the editor
-                // round-trips the path.
-                this.ConnectionString = "pdmfilename=" + editor.textBox1.Text;
-				return true;
+				editor.textBox1.Text = GetPdmFileName(currentConnectionString);
+
+				if ((editor.ShowDialog()) == DialogResult.OK)
+				{
+                    // The "pdmfilename=" prefix matches what GetPdmFileName strips off, so the editor
+                    // round-trips the path.
+                    this.ConnectionString = "pdmfilename=" + editor.textBox1.Text;
+					return true;
+				}
 			}
 
 			return false;
@@ -334,7 +337,7 @@ namespace SchemaExplorer
                                                      GetDbType(nativeDataType, dbColumn.Length, dbColumn.Precision),
                                                      datatype,
                                                      GetDBTypeLength(nativeDataType.ToUpper(), dbColumn.Length),
-                                                     (byte)dbColumn.Length,
+                                                     (byte)Math.Min(dbColumn.Length, byte.MaxValue),
                                                      dbColumn.Precision,
                                                      !dbColumn.Mandatory,
                                                      extendedProperties.ToArray());
