@@ -23,9 +23,9 @@ namespace SchemaExplorer
         /// </summary>
         private Dictionary<string, Model> models = new Dictionary<string, Model>();
 
-        private string GetPdmFileName(string connectinString)
+        private string GetPdmFileName(string connectionString)
         {
-            if (string.IsNullOrEmpty(connectinString))
+            if (string.IsNullOrEmpty(connectionString))
             {
                 // An empty or null connection string yields an empty file name rather than
                 // throwing here.
@@ -35,7 +35,7 @@ namespace SchemaExplorer
             {
                 // Only the text after the last '=' is kept. "pdmfilename=C:\a.pdm" gives
                 // "C:\a.pdm", and a string with no '=' is returned whole.
-                var items = connectinString.Split('=');
+                var items = connectionString.Split('=');
                 return items[items.Length - 1];
             }
         }
@@ -141,7 +141,7 @@ namespace SchemaExplorer
 		{
             var model = GetModel(connectionString);
             var extendedProperties = new List<ExtendedProperty>();
-            string databaseName = schemaObject.Name;
+            string objectName = schemaObject.Name;
 
             string schemaType = schemaObject.GetType().Name;
 
@@ -155,18 +155,18 @@ namespace SchemaExplorer
                     {
                         string ownerName = ((ColumnSchema)schemaObject).Table.Owner;
                         var schema = (ColumnSchema)schemaObject;
-                        databaseName = string.Format("{0}.{1}", schema.Table.Name, schema.Name);
+                        objectName = string.Format("{0}.{1}", schema.Table.Name, schema.Name);
                         // The model is indexed with the schema names, which GetTables and
                         // GetTableColumns fill from each entity's Code.
                         table = model.GetEntityCollection("Tables")[schema.Table.Name].GetEntityCollection("Columns")[schema.Name];
-                        EntityToExtendedPropertys(table, extendedProperties);
+                        EntityToExtendedProperties(table, extendedProperties);
                         break;
                     }
 				case "ViewColumnSchema":
                     {
                         string ownerName = ((ViewColumnSchema)schemaObject).View.Owner;
                         var schema = (ViewColumnSchema)schemaObject;
-                        databaseName = string.Format("{0}.{1}", schema.View.Name, schema.Name);
+                        objectName = string.Format("{0}.{1}", schema.View.Name, schema.Name);
                         break;
                     }
 				case "CommandSchema":
@@ -175,11 +175,11 @@ namespace SchemaExplorer
                         break;
                     }
                 case "DatabaseSchema":
-                    databaseName = "Database";
+                    objectName = "Database";
                     string ownName = "Database";
-                    EntityToExtendedPropertys(table, extendedProperties);
+                    EntityToExtendedProperties(table, extendedProperties);
 
-                    var enumMebers = new Dictionary<string, string>();
+                    var enumMembers = new Dictionary<string, string>();
                     var enumDescriptions = new Dictionary<string, string>();
                     if (model.ContainsProperty("ExtendedObjects"))
                     {
@@ -190,14 +190,14 @@ namespace SchemaExplorer
                             // a Code make Dictionary.Add throw.
                             if (entity.GetString("Stereotype") == "Enum")
                             {
-                                enumMebers.Add(entity.Code, entity.GetString("TitanExtension.EnumMember"));
+                                enumMembers.Add(entity.Code, entity.GetString("TitanExtension.EnumMember"));
                                 enumDescriptions.Add(entity.Code, entity.Name);
                             }
                         }
                     }
                     // Both dictionaries are always published, even when empty, so templates can
                     // read them without checking that they exist.
-                    extendedProperties.Add(new ExtendedProperty("EnumMembers", enumMebers, DbType.Object));
+                    extendedProperties.Add(new ExtendedProperty("EnumMembers", enumMembers, DbType.Object));
                     extendedProperties.Add(new ExtendedProperty("EnumDescriptions", enumDescriptions, DbType.Object));
                     break;
 				case "IndexSchema":
@@ -223,8 +223,8 @@ namespace SchemaExplorer
                 case "TableSchema":
                     {
                         string ownerName = ((TableSchema)schemaObject).Owner;
-                        table = model.GetEntityCollection("Tables")[databaseName];
-                        EntityToExtendedPropertys(table, extendedProperties);
+                        table = model.GetEntityCollection("Tables")[objectName];
+                        EntityToExtendedProperties(table, extendedProperties);
                         break;
                     }
 				case "ViewSchema":
@@ -236,14 +236,14 @@ namespace SchemaExplorer
                     {
                         string ownerName = ((MemberColumnSchema)schemaObject).Table.Owner;
                         var schema = (MemberColumnSchema)schemaObject;
-                        databaseName = string.Format("{0}.{1}", schema.Table.Name, schema.Name);
+                        objectName = string.Format("{0}.{1}", schema.Table.Name, schema.Name);
                         break;
                     }
                 case "CommandResultColumnSchema":
                     {
                         string ownerName = ((CommandResultColumnSchema)schemaObject).Command.Owner;
                         var schema = (CommandResultColumnSchema)schemaObject;
-                        databaseName = string.Format("{0}.{1}", schema.Command.Name, schema.Name);
+                        objectName = string.Format("{0}.{1}", schema.Command.Name, schema.Name);
                         break;
                     }
 				default:
@@ -252,7 +252,7 @@ namespace SchemaExplorer
 			return extendedProperties.ToArray();
 		}
 
-        private void EntityToExtendedPropertys(Entity entity, List<ExtendedProperty> extendedProperties)
+        private void EntityToExtendedProperties(Entity entity, List<ExtendedProperty> extendedProperties)
         {
             // A null entity contributes nothing.
             if (entity == null) return;
@@ -366,10 +366,10 @@ namespace SchemaExplorer
 
             foreach (Entity key in keyCollection)
             {
-                var childtTable = key.GetEntityCollection("ChildTable")[0];
+                var childTable = key.GetEntityCollection("ChildTable")[0];
                 // Only references whose child table Code equals this table's name become keys of
                 // this table.
-                if (childtTable.Code != table.Name) continue;
+                if (childTable.Code != table.Name) continue;
 
                 var parentTable = key.GetEntityCollection("ParentTable")[0];
                 var joins = key.GetEntityCollection("Joins");
@@ -386,7 +386,7 @@ namespace SchemaExplorer
                 }
 
                 // Owner names are left empty because the model carries none.
-                var tableKey = new TableKeySchema(table.Database, key.Code, columns.ToArray(), "", childtTable.Code, parentColumns.ToArray(), "", parentTable.Code);
+                var tableKey = new TableKeySchema(table.Database, key.Code, columns.ToArray(), "", childTable.Code, parentColumns.ToArray(), "", parentTable.Code);
                 tableKeys.Add(tableKey);
             }
 
@@ -396,16 +396,16 @@ namespace SchemaExplorer
         public PrimaryKeySchema GetTablePrimaryKey(string connectionString, TableSchema table)
         {
             var model = GetModel(connectionString);
-            var tables = GetTable(model, table.Name);
+            var dbTable = GetTable(model, table.Name);
             // Null is returned when the table has no PrimaryKey property.
             PrimaryKeySchema primaryKey = null;
-            if (tables.ContainsProperty("PrimaryKey"))
+            if (dbTable.ContainsProperty("PrimaryKey"))
             {
                 // Only the first primary key entity is read, and its columns keep the model's
                 // order.
-                var primaryKeyColums = (EntityCollection)((EntityCollection)tables["PrimaryKey"])[0]["Key.Columns"];
+                var primaryKeyColumns = (EntityCollection)((EntityCollection)dbTable["PrimaryKey"])[0]["Key.Columns"];
                 var columnsNames = new List<string>();
-                foreach (Column column in primaryKeyColums)
+                foreach (Column column in primaryKeyColumns)
                 {
                     columnsNames.Add(column.Code);
                 }
