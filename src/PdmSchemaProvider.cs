@@ -86,7 +86,7 @@ namespace SchemaExplorer
 			{
 				editor.textBox1.Text = GetPdmFileName(currentConnectionString);
 
-				if ((editor.ShowDialog()) == DialogResult.OK)
+				if (editor.ShowDialog() == DialogResult.OK)
 				{
                     // The "pdmfilename=" prefix matches what GetPdmFileName strips off, so the editor
                     // round-trips the path.
@@ -153,7 +153,6 @@ namespace SchemaExplorer
 			{
 				case "ColumnSchema":
                     {
-                        string ownerName = ((ColumnSchema)schemaObject).Table.Owner;
                         var schema = (ColumnSchema)schemaObject;
                         objectName = string.Format("{0}.{1}", schema.Table.Name, schema.Name);
                         // The model is indexed with the schema names, which GetTables and
@@ -164,19 +163,16 @@ namespace SchemaExplorer
                     }
 				case "ViewColumnSchema":
                     {
-                        string ownerName = ((ViewColumnSchema)schemaObject).View.Owner;
                         var schema = (ViewColumnSchema)schemaObject;
                         objectName = string.Format("{0}.{1}", schema.View.Name, schema.Name);
                         break;
                     }
 				case "CommandSchema":
                     {
-                        string ownerName = ((CommandSchema)schemaObject).Owner;
                         break;
                     }
                 case "DatabaseSchema":
                     objectName = "Database";
-                    string ownName = "Database";
                     EntityToExtendedProperties(table, extendedProperties);
 
                     var enumMembers = new Dictionary<string, string>();
@@ -202,46 +198,38 @@ namespace SchemaExplorer
                     break;
 				case "IndexSchema":
                     {
-                        string ownerName = ((IndexSchema)schemaObject).Table.Owner;
                         break;
                     }
 				case "ParameterSchema":
                     {
-                        string ownerName = ((ParameterSchema)schemaObject).Command.Owner;
                         break;
                     }
                 case "PrimaryKeySchema":
                     {
-                        string ownerName = ((PrimaryKeySchema)schemaObject).Table.Owner;
                         break;
                     }
                 case "TableKeySchema":
                     {
-                        string ownerName = ((TableKeySchema)schemaObject).ForeignKeyTable.Owner;
                         break;
                     }
                 case "TableSchema":
                     {
-                        string ownerName = ((TableSchema)schemaObject).Owner;
                         table = model.GetEntityCollection("Tables")[objectName];
                         EntityToExtendedProperties(table, extendedProperties);
                         break;
                     }
 				case "ViewSchema":
                     {
-                        string ownerName = ((ViewSchema)schemaObject).Owner;
                         break;
                     }
                 case "MemberColumnSchema":
                     {
-                        string ownerName = ((MemberColumnSchema)schemaObject).Table.Owner;
                         var schema = (MemberColumnSchema)schemaObject;
                         objectName = string.Format("{0}.{1}", schema.Table.Name, schema.Name);
                         break;
                     }
                 case "CommandResultColumnSchema":
                     {
-                        string ownerName = ((CommandResultColumnSchema)schemaObject).Command.Owner;
                         var schema = (CommandResultColumnSchema)schemaObject;
                         objectName = string.Format("{0}.{1}", schema.Command.Name, schema.Name);
                         break;
